@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace bmaker.tests
+{
+	/// <summary>
+	/// Runs each Test* method on this thread against Form1 as the program builds it, with the
+	/// blog-server stand-in started here, and prints "N passed, N failed".
+	/// </summary>
+	static class Tests
+	{
+		static int s_nPort;
+		static string s_strData, s_strInput;
+		static readonly List<string> s_messages = new List<string>();
+
+		[STAThread]
+		static int Main()
+		{
+			s_strData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bmaker-test-" + Guid.NewGuid().ToString("N"))).FullName;
+			s_strInput = Directory.CreateDirectory(Path.Combine(s_strData, "input")).FullName;
+			s_nPort = FreePort();
+			new Thread(() => bmaker.server.Server.Main(new[] { s_nPort.ToString(), Path.Combine(s_strData, "server"), "bmuser", "secret" })) { IsBackground = true }.Start();
+			// Message boxes and the "posted" dialog are recorded and closed from a timer.
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
+			closer.Tick += (s, e) => {
+				foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !(f is Form1)).ToList()) {
+					FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					s_messages.Add(text != null ? (string)text.GetValue(form) : form.GetType().Name);
+					form.Close();
+				}
+			};
+			int nPassed = 0, nFailed = 0;
+			foreach (MethodInfo test in typeof(Tests).GetMethods(BindingFlags.NonPublic | BindingFlags.Static).Where(m => m.Name.StartsWith("Test"))) {
+				try {
+					test.Invoke(null, null);
+					nPassed++;
+					Console.WriteLine("PASS " + test.Name);
+				}
+				catch (TargetInvocationException e) {
+					nFailed++;
+					Console.WriteLine("FAIL " + test.Name + ": " + e.InnerException);
+				}
+				foreach (Form1 form in Application.OpenForms.OfType<Form1>().ToList()) form.Close();
+			}
+			Console.WriteLine("{0} passed, {1} failed", nPassed, nFailed);
+			return nFailed == 0 ? 0 : 1;
+		}
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		// blog: 1 Ameba, 2 FC2, 3 goo.
+		static Form1 Open(int blog, string server = null, string password = "secret")
+		{
+			Environment.SetEnvironmentVariable("BMAKER_SERVER", server ?? "http://127.0.0.1:" + s_nPort);
+			Registry.CurrentUser.CreateSubKey(@"Software\bmaker").SetValue("KeyInType", 0);
+			s_messages.Clear();
+			Form1 form = new Form1();
+			new[] { form.radioButton1, form.radioButton2, form.radioButton3 }[blog - 1].Checked = true;
+			form.textBox2.Text = "bmuser";
+			form.textBox3.Text = password;
+			form.Show();
+			form.Activate();
+			return form;
+		}
+
+		static void WaitFor(Func<bool> done, string what, int seconds = 60)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done()) {
+				if (watch.Elapsed.TotalSeconds > seconds) {
+					throw new Exception("timed out waiting for " + what + "; messages: " + string.Join(" | ", s_messages) +
+						"; state: " + Form1.Form1Instance.label14.Text + " " + Form1.Form1Instance.label10.Text);
+				}
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		static void WaitForMessage(string text, int seconds = 60)
+		{
+			WaitFor(() => s_messages.Any(m => m.Contains(text)), "message " + text, seconds);
+		}
+
+		static void Assert(bool condition, string what)
+		{
+			if (!condition) throw new Exception("expected " + what + "; messages: " + string.Join(" | ", s_messages));
+		}
+
+		static int Status(Form1 form)
+		{
+			string name = form.radioButton1.Checked ? "m_cAmeba" : form.radioButton2.Checked ? "m_cFc2" : "m_cGoo";
+			object blog = typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			return (int)blog.GetType().GetField("m_nStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(blog);
+		}
+
+		static void Drop(Form1 form, params string[] files)
+		{
+			DataObject data = new DataObject(DataFormats.FileDrop, files);
+			typeof(Form1).GetMethod("listBox2_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(form, new object[] { form.listBox2, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+		}
+
+		// Blocks of random colours, saved as JPEG at full quality; a large one is over 500,000
+		// bytes, so its full-size copy has to be recompressed.
+		static string Image(string name, bool large = false)
+		{
+			string path = Path.Combine(s_strInput, name);
+			Random random = new Random(name.GetHashCode());
+			using (Bitmap bitmap = new Bitmap(large ? 1200 : 640, large ? 900 : 480)) {
+				using (Graphics g = Graphics.FromImage(bitmap))
+					for (int y = 0; y < bitmap.Height; y += 4)
+						for (int x = 0; x < bitmap.Width; x += 4)
+							using (Brush brush = new SolidBrush(Color.FromArgb(random.Next(256), random.Next(256), random.Next(256))))
+								g.FillRectangle(brush, x, y, 4, 4);
+				EncoderParameters param = new EncoderParameters(1);
+				param.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+				bitmap.Save(path, ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), param);
+			}
+			return path;
+		}
+
+		static string Stored(string service, string file) { return Path.Combine(s_strData, "server", service, file); }
+
+		static void LogIn(Form1 form)
+		{
+			form.button1.PerformClick();
+			WaitFor(() => Status(form) == 4, "status 4");
+		}
+
+		static void TestLoginWithEmptyIdShowsMessage()
+		{
+			Form1 form = Open(1);
+			form.textBox2.Text = "";
+			form.button1.PerformClick();
+			WaitForMessage("ID、または、パスワードを入力してください。");
+			Assert(Status(form) == 0 && form.button1.Enabled, "status 0");
+		}
+
+		static void TestFc2PostsDroppedImagesAndLogsOut()
+		{
+			string small = Image("fc2one.jpg"), large = Image("fc2two.jpg", true);
+			Console.WriteLine(new FileInfo(small).Length + " " + new FileInfo(large).Length);
+			Form1 form = Open(2);
+			LogIn(form);
+			Drop(form, small, large);
+			form.textBox5.Text = "FC2 title";
+			form.textBox4.Text = "body text\r\n";
+			form.textBox7.Text = "footer text";
+			form.button2.PerformClick();
+			WaitForMessage("Form2", 120);
+			WaitFor(() => Status(form) == 4, "ready again");
+			form.button3.PerformClick();
+			WaitFor(() => Status(form) == 0, "logged out");
+			foreach (string f in Directory.GetFiles(Stored("fc2", "img"))) Console.WriteLine(f + " " + new FileInfo(f).Length);
+			Console.WriteLine(File.ReadAllText(Directory.GetFiles(Stored("fc2", "articles"))[0]));
+		}
+	}
+}
