@@ -613,13 +613,13 @@ namespace bmaker
 				HtmlElementCollection htmlECollection1 = Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]");
 				// Relies on the order of the entry[property] radio buttons on the page: index 1 is
 				// public and index 0 is private.
-				HtmlElement htmlElement2 = htmlECollection1[1];	// 公開
+				HtmlElement htmlElement2 = htmlECollection1[0];	// 非公開
 				htmlElement2.SetAttribute("checked", "true");
 			}
 			else
 			{
 				HtmlElementCollection htmlECollection1 = Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]");
-				HtmlElement htmlElement2 = htmlECollection1[0];	// 非公開
+				HtmlElement htmlElement2 = htmlECollection1[1];	// 公開
 				htmlElement2.SetAttribute("checked", "true");
 			}
 			Form1.Form1Instance.WebBrowser1DocumentFormsInvokeMember(0);				// invokeイベント
