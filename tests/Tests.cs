@@ -154,23 +154,144 @@ namespace bmaker.tests
 			Assert(Status(form) == 0 && form.button1.Enabled, "status 0");
 		}
 
-		static void TestFc2PostsDroppedImagesAndLogsOut()
+		// The job: log in, drop two images, post, close the "posted" dialog, ready again, log out;
+		// then what the server stored: a copy at the textBox6 width and a copy under the size
+		// limit of each image, and the article with the markup between body and footer.
+		static void PostJob(int blog, string service, string host, bool draft, string title, string storedTitle, int limit)
 		{
-			string small = Image("fc2one.jpg"), large = Image("fc2two.jpg", true);
-			Console.WriteLine(new FileInfo(small).Length + " " + new FileInfo(large).Length);
-			Form1 form = Open(2);
+			string one = Image(service + "one.jpg"), two = Image(service + "two.jpg", true);
+			Assert(new FileInfo(two).Length > limit, "an input whose copy needs recompressing");
+			Form1 form = Open(blog);
 			LogIn(form);
-			Drop(form, small, large);
-			form.textBox5.Text = "FC2 title";
-			form.textBox4.Text = "body text\r\n";
+			Drop(form, one, two);
+			form.textBox5.Text = title;
+			form.textBox4.Text = "body text";
 			form.textBox7.Text = "footer text";
+			form.checkBox4.Checked = draft;
 			form.button2.PerformClick();
 			WaitForMessage("Form2", 120);
 			WaitFor(() => Status(form) == 4, "ready again");
 			form.button3.PerformClick();
-			WaitFor(() => Status(form) == 0, "logged out");
-			foreach (string f in Directory.GetFiles(Stored("fc2", "img"))) Console.WriteLine(f + " " + new FileInfo(f).Length);
-			Console.WriteLine(File.ReadAllText(Directory.GetFiles(Stored("fc2", "articles"))[0]));
+			WaitFor(() => Status(form) == 0 && form.button1.Enabled, "logged out");
+			string markup = "";
+			foreach (string name in new[] { service + "one", service + "two" }) {
+				using (Bitmap small = new Bitmap(Stored(service, "img/" + name + "s.jpg"))) Assert(small.Width == 480, "the small copy 480 wide");
+				Assert(new FileInfo(Stored(service, "img/" + name + "b.jpg")).Length < limit, "the large copy under " + limit);
+				markup += string.Format("<a href=\"http://{0}/img/{1}b.jpg\" target=\"_blank\"><img src=\"http://{0}/img/{1}s.jpg\" border=\"0\"></a><br>", host, name);
+			}
+			string article = File.ReadAllText(Directory.GetFiles(Stored(service, "articles")).Max());
+			Assert(article == "title: " + storedTitle + "\nstate: " + (draft ? "draft" : "public") + "\n\nbody text" + markup + "footer text", "the article, not " + article);
+		}
+
+		static void TestFc2PostsDroppedImagesAndLogsOut()
+		{
+			PostJob(2, "fc2", "blog49.fc2.com", false, "FC2 title", "FC2 title", 500000);
+		}
+
+		static void TestFc2WrongPasswordTimeoutAndPostChecks()
+		{
+			Form1 form = Open(2, password: "wrong");
+			form.button1.PerformClick();
+			WaitForMessage("ログインＩＤもしくはパスワードが異なります");
+			Assert(Status(form) == 0, "status 0 after a wrong password");
+			form.Close();
+
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			form = Open(2, "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+			form.timer4.Interval = 1000;
+			form.button1.PerformClick();
+			WaitForMessage("エラーが発生しました。\n01-07-01");
+			Assert(Status(form) == 0 && form.label10.Text == "ログアウト中", "logged out after the timeout");
+			silent.Stop();
+			form.Close();
+
+			form = Open(2);
+			LogIn(form);
+			form.button2.PerformClick();
+			WaitForMessage("アップロード画像ファイルを指定(ドロップ)してください");
+			string image = Image("fc2check.jpg");
+			Drop(form, Enumerable.Repeat(image, 6).ToArray());
+			form.button2.PerformClick();
+			WaitForMessage("アップロード画像は最大5ファイルまでです");
+			Drop(form, image);
+			foreach (string width in new[] { "379", "671", "x" }) {
+				form.textBox6.Text = width;
+				s_messages.Clear();
+				form.button2.PerformClick();
+				WaitForMessage("380～670の範囲を設定してください");
+			}
+			Assert(Status(form) == 4, "still ready to post");
+		}
+
+		static void TestAmebaPostsDraftAndLogsOut()
+		{
+			PostJob(1, "ameba", "blog.ameba.jp", true, "Ameba title", "Ameba title", 500000);
+		}
+
+		static void TestAmebaLoginErrorsAndFileLimit()
+		{
+			Form1 form = Open(1, password: "wrong");
+			form.button1.PerformClick();
+			WaitForMessage("ログインできません。\nIDとパスワードをご確認ください");
+			Assert(Status(form) == 0, "status 0 after a wrong password");
+			form.Close();
+
+			form = Open(1, "http://127.0.0.1:" + FreePort());
+			form.button1.PerformClick();
+			WaitForMessage("ログイン画面へ接続できません。");
+			Assert(Status(form) == 0, "status 0 without a server");
+			form.Close();
+
+			form = Open(1);
+			LogIn(form);
+			Drop(form, Enumerable.Repeat(Image("amebacheck.jpg"), 9).ToArray());
+			form.button2.PerformClick();
+			WaitForMessage("アップロード画像は最大８ファイルまでです");
+			Assert(Status(form) == 4, "still ready to post");
+		}
+
+		// Mono's SendKeys types "_" as "-", so the typed path names no file and the upload
+		// fails: the key-in type flips for the next start and the program closes.
+		static void TestAmebaFailedUploadFlipsKeyInTypeAndCloses()
+		{
+			Form1 form = Open(1);
+			LogIn(form);
+			Drop(form, Image("ameba_typed.jpg"));
+			form.button2.PerformClick();
+			WaitForMessage("画像転送に失敗しました。", 120);
+			WaitForMessage("05-05-01");
+			WaitFor(() => form.IsDisposed, "the program to close");
+			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
+		}
+
+		static void TestGooPostsUntitledAndLogsOut()
+		{
+			PostJob(3, "goo", "blog.goo.ne.jp", false, "", "無題", 1000000);
+		}
+
+		static void TestGooLoginAndUploadErrors()
+		{
+			Form1 form = Open(3, password: "wrong");
+			form.button1.PerformClick();
+			WaitForMessage("gooIDまたはログインパス ワードが誤っています。ご確認のうえ、再度ご入力ください。");
+			Assert(Status(form) == 0, "status 0 after a wrong password");
+			form.Close();
+
+			form = Open(3);
+			LogIn(form);
+			Drop(form, Image("goo.jpg"), Image("gooabcdefghi.jpg"));
+			form.button2.PerformClick();
+			WaitForMessage("ファイル名は拡張子を含めて13文字以下にしてください");
+			Assert(Status(form) == 4, "still ready to post");
+
+			File.Copy(Image("gooagain.jpg"), Stored("goo", "img/gooagains.jpg"));
+			Drop(form, Image("gooagain.jpg"));
+			form.button2.PerformClick();
+			WaitForMessage("画像転送に失敗しました。", 120);
+			WaitForMessage("05-05-01");
+			WaitFor(() => form.IsDisposed, "the program to close");
+			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
 		}
 	}
 }
