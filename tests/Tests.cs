@@ -145,6 +145,24 @@ namespace bmaker.tests
 			WaitFor(() => Status(form) == 4, "status 4");
 		}
 
+		static void WrongPasswordShows(int blog, string message)
+		{
+			Form1 form = Open(blog, password: "wrong");
+			form.button1.PerformClick();
+			WaitForMessage(message);
+			Assert(Status(form) == 0, "status 0 after a wrong password");
+			form.Close();
+		}
+
+		// A failed upload shows its message, flips the key-in type for the next start and closes.
+		static void FailedUploadCloses(Form1 form)
+		{
+			WaitForMessage("画像転送に失敗しました。", 120);
+			WaitForMessage("05-05-01");
+			WaitFor(() => form.IsDisposed, "the program to close");
+			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
+		}
+
 		static void TestLoginWithEmptyIdShowsMessage()
 		{
 			Form1 form = Open(1);
@@ -190,15 +208,11 @@ namespace bmaker.tests
 
 		static void TestFc2WrongPasswordTimeoutAndPostChecks()
 		{
-			Form1 form = Open(2, password: "wrong");
-			form.button1.PerformClick();
-			WaitForMessage("ログインＩＤもしくはパスワードが異なります");
-			Assert(Status(form) == 0, "status 0 after a wrong password");
-			form.Close();
+			WrongPasswordShows(2, "ログインＩＤもしくはパスワードが異なります");
 
 			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
 			silent.Start();
-			form = Open(2, "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+			Form1 form = Open(2, "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
 			form.timer4.Interval = 1000;
 			form.button1.PerformClick();
 			WaitForMessage("エラーが発生しました。\n01-07-01");
@@ -231,13 +245,9 @@ namespace bmaker.tests
 
 		static void TestAmebaLoginErrorsAndFileLimit()
 		{
-			Form1 form = Open(1, password: "wrong");
-			form.button1.PerformClick();
-			WaitForMessage("ログインできません。\nIDとパスワードをご確認ください");
-			Assert(Status(form) == 0, "status 0 after a wrong password");
-			form.Close();
+			WrongPasswordShows(1, "ログインできません。\nIDとパスワードをご確認ください");
 
-			form = Open(1, "http://127.0.0.1:" + FreePort());
+			Form1 form = Open(1, "http://127.0.0.1:" + FreePort());
 			form.button1.PerformClick();
 			WaitForMessage("ログイン画面へ接続できません。");
 			Assert(Status(form) == 0, "status 0 without a server");
@@ -259,10 +269,7 @@ namespace bmaker.tests
 			LogIn(form);
 			Drop(form, Image("ameba_typed.jpg"));
 			form.button2.PerformClick();
-			WaitForMessage("画像転送に失敗しました。", 120);
-			WaitForMessage("05-05-01");
-			WaitFor(() => form.IsDisposed, "the program to close");
-			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
+			FailedUploadCloses(form);
 		}
 
 		static void TestGooPostsUntitledAndLogsOut()
@@ -272,13 +279,9 @@ namespace bmaker.tests
 
 		static void TestGooLoginAndUploadErrors()
 		{
-			Form1 form = Open(3, password: "wrong");
-			form.button1.PerformClick();
-			WaitForMessage("gooIDまたはログインパス ワードが誤っています。ご確認のうえ、再度ご入力ください。");
-			Assert(Status(form) == 0, "status 0 after a wrong password");
-			form.Close();
+			WrongPasswordShows(3, "gooIDまたはログインパス ワードが誤っています。ご確認のうえ、再度ご入力ください。");
 
-			form = Open(3);
+			Form1 form = Open(3);
 			LogIn(form);
 			Drop(form, Image("goo.jpg"), Image("gooabcdefghi.jpg"));
 			form.button2.PerformClick();
@@ -288,10 +291,7 @@ namespace bmaker.tests
 			File.Copy(Image("gooagain.jpg"), Stored("goo", "img/gooagains.jpg"));
 			Drop(form, Image("gooagain.jpg"));
 			form.button2.PerformClick();
-			WaitForMessage("画像転送に失敗しました。", 120);
-			WaitForMessage("05-05-01");
-			WaitFor(() => form.IsDisposed, "the program to close");
-			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
+			FailedUploadCloses(form);
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace bmaker
 			@"<!--.*?-->|<(script|style|textarea)\b([^>]*)>(.*?)</\1\s*>|</([a-zA-Z0-9]+)\s*>|" +
 			@"<([a-zA-Z][a-zA-Z0-9]*)((?:\s+[^\s=>/]+(?:\s*=\s*(?:""[^""]*""|'[^']*'|[^\s>]+))?)*)\s*(/?)>|<![^>]*>|[^<]+|<",
 			RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		static readonly string[] s_void = { "input", "br", "img", "meta", "link", "hr" };
+		internal static readonly string[] s_void = { "input", "br", "img", "meta", "link", "hr" };
 		internal readonly WebBrowser Browser;
 		internal readonly Uri Url;
 		internal HtmlElement Focused;
@@ -155,7 +155,7 @@ namespace bmaker
 					sb.Append(" " + attr[0] + (attr[1] == null ? "" : "=\"" + Escape(attr[1], true) + "\""));
 				}
 				sb.Append(">");
-				if (TagName == "input" || TagName == "br" || TagName == "img") return sb.ToString();
+				if (HtmlDocument.s_void.Contains(TagName)) return sb.ToString();
 				return sb + InnerHtml + "</" + TagName + ">";
 			}
 		}
