@@ -67,10 +67,10 @@ namespace bmaker.tests
 		}
 
 		// blog: 1 Ameba, 2 FC2, 3 goo.
-		static Form1 Open(int blog, string server = null, string password = "secret")
+		static Form1 Open(int blog, string server = null, string password = "secret", int keyInType = 0)
 		{
 			Environment.SetEnvironmentVariable("BMAKER_SERVER", server ?? "http://127.0.0.1:" + s_nPort);
-			Registry.CurrentUser.CreateSubKey(@"Software\bmaker").SetValue("KeyInType", 0);
+			Registry.CurrentUser.CreateSubKey(@"Software\bmaker").SetValue("KeyInType", keyInType);
 			s_messages.Clear();
 			Form1 form = new Form1();
 			new[] { form.radioButton1, form.radioButton2, form.radioButton3 }[blog - 1].Checked = true;
@@ -155,12 +155,12 @@ namespace bmaker.tests
 		}
 
 		// A failed upload shows its message, flips the key-in type for the next start and closes.
-		static void FailedUploadCloses(Form1 form)
+		static void FailedUploadCloses(Form1 form, int keyInType)
 		{
 			WaitForMessage("画像転送に失敗しました。", 120);
 			WaitForMessage("05-05-01");
 			WaitFor(() => form.IsDisposed, "the program to close");
-			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == 1, "key-in type 1");
+			Assert((int)Registry.CurrentUser.OpenSubKey(@"Software\bmaker").GetValue("KeyInType") == keyInType, "key-in type " + keyInType);
 		}
 
 		static void TestLoginWithEmptyIdShowsMessage()
@@ -269,7 +269,7 @@ namespace bmaker.tests
 			LogIn(form);
 			Drop(form, Image("ameba_typed.jpg"));
 			form.button2.PerformClick();
-			FailedUploadCloses(form);
+			FailedUploadCloses(form, 1);
 		}
 
 		static void TestGooPostsUntitledAndLogsOut()
@@ -281,7 +281,8 @@ namespace bmaker.tests
 		{
 			WrongPasswordShows(3, "gooIDまたはログインパス ワードが誤っています。ご確認のうえ、再度ご入力ください。");
 
-			Form1 form = Open(3);
+			// Key-in type 1 (SendKeys.Send) types the paths; the failure flips it back to 0.
+			Form1 form = Open(3, keyInType: 1);
 			LogIn(form);
 			Drop(form, Image("goo.jpg"), Image("gooabcdefghi.jpg"));
 			form.button2.PerformClick();
@@ -291,7 +292,7 @@ namespace bmaker.tests
 			File.Copy(Image("gooagain.jpg"), Stored("goo", "img/gooagains.jpg"));
 			Drop(form, Image("gooagain.jpg"));
 			form.button2.PerformClick();
-			FailedUploadCloses(form);
+			FailedUploadCloses(form, 0);
 		}
 	}
 }
