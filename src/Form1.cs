@@ -114,7 +114,7 @@ namespace bmaker
 		{
 			int nWidth = SetTextBox6();
 			using (Image src = Image.FromFile(m_strInputFname))
-			using (Bitmap dst = new Bitmap(src, nWidth, Math.Max(1, src.Height * nWidth / src.Width)))
+			using (Bitmap dst = new Bitmap(src, nWidth, src.Height * nWidth / src.Width))
 				dst.Save(m_strOutputFname, ImageFormat.Jpeg);
 		}
 
