@@ -674,7 +674,8 @@ namespace bmaker
 		void st05ev08()
 		{
 			// The quality starts at 100 and drops by 5 on each pass until the converted file is
-			// under 500000 bytes. For example, 100 gives 620000 bytes, 95 gives 540000 and 90
+			// under 500000 bytes, or until quality 0, the lowest, whose file is sent whatever its
+			// size. For example, 100 gives 620000 bytes, 95 gives 540000 and 90
 			// gives 480000, which stops the loop at 90. The label reports the quality about to be
 			// tried. DoEvents keeps the window responsive between conversions.
 			long bunshi = 100;
@@ -684,7 +685,7 @@ namespace bmaker
 				FileInfo fi = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
 				strDebug = string.Format("file size: {0:D} 品質: {1:D}", fi.Length, bunshi);
 				Form1.Form1Instance.TextBoxText1 = strDebug;
-				if (fi.Length < 500000)
+				if (fi.Length < 500000 || bunshi <= 0)
 					break;
 				bunshi = bunshi - 5;
 				Form1.Form1Instance.Label10 = "画像を" + (bunshi).ToString() + "%に圧縮中（このまましばらくお待ちください）";

@@ -118,13 +118,13 @@ namespace bmaker.tests
 				.Invoke(form, new object[] { form.listBox2, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
 		}
 
-		// Blocks of random colours, saved as JPEG at full quality; a large one is over 500,000
-		// bytes, so its full-size copy has to be recompressed.
-		static string Image(string name, bool large = false)
+		// Blocks of random colours, saved as JPEG at full quality; a 1200 x 900 one is over
+		// 500,000 bytes, so its full-size copy has to be recompressed.
+		static string Image(string name, int width = 640, int height = 480)
 		{
 			string path = Path.Combine(s_strInput, name);
 			Random random = new Random(name.GetHashCode());
-			using (Bitmap bitmap = new Bitmap(large ? 1200 : 640, large ? 900 : 480)) {
+			using (Bitmap bitmap = new Bitmap(width, height)) {
 				using (Graphics g = Graphics.FromImage(bitmap))
 					for (int y = 0; y < bitmap.Height; y += 4)
 						for (int x = 0; x < bitmap.Width; x += 4)
@@ -177,7 +177,7 @@ namespace bmaker.tests
 		// limit of each image, and the article with the markup between body and footer.
 		static void PostJob(int blog, string service, string host, bool draft, string title, string storedTitle, int limit)
 		{
-			string one = Image(service + "one.jpg"), two = Image(service + "two.jpg", true);
+			string one = Image(service + "one.jpg"), two = Image(service + "two.jpg", 1200, 900);
 			Assert(new FileInfo(two).Length > limit, "an input whose copy needs recompressing");
 			Form1 form = Open(blog);
 			LogIn(form);
@@ -240,6 +240,21 @@ namespace bmaker.tests
 
 		static void TestAmebaPostsDraftAndLogsOut()
 		{
+			// A 6400 x 4800 image's full-size copy stays over 500,000 bytes even at quality 0: it
+			// is sent as it is then, and the quality does not fall below 0.
+			Form1 form = Open(1);
+			LogIn(form);
+			Drop(form, Image("amebahuge.jpg", 6400, 4800));
+			System.Windows.Forms.Timer below = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+			below.Tick += (s, e) => {
+				if (form.label10.Text.StartsWith("画像を-")) { below.Dispose(); throw new Exception("quality below 0: " + form.label10.Text); }
+			};
+			form.button2.PerformClick();
+			WaitForMessage("Form2", 300);
+			below.Dispose();
+			Assert(new FileInfo(Stored("ameba", "img/amebahugeb.jpg")).Length >= 500000, "the copy at quality 0 sent");
+			form.Close();
+
 			PostJob(1, "ameba", "blog.ameba.jp", true, "Ameba title", "Ameba title", 500000);
 		}
 
