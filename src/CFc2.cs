@@ -699,8 +699,8 @@ namespace bmaker
 			}
 			
 			// Re-encodes the image at quality 100, then 95, 90 and so on, until the output file is
-			// under 500000 bytes. For example, if quality 100 gives 620000 bytes and 95 gives
-			// 480000, the loop stops at 95.
+			// under 500000 bytes or quality 0, the lowest, has been tried. For example, if quality
+			// 100 gives 620000 bytes and 95 gives 480000, the loop stops at 95.
 			long n1 = 100;
 			string strTemp;
 			for (;;)
@@ -709,7 +709,7 @@ namespace bmaker
 				FileInfo fileInfo1 = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
 				strTemp = String.Format("file size: {0:D} 品質: {1:D}", fileInfo1.Length, n1);
 				Form1.Form1Instance.TextBoxText1 = strTemp;
-				if (fileInfo1.Length < 500000)
+				if (fileInfo1.Length < 500000 || n1 <= 0)
 					break;
 				n1 = n1 - 5;
 				Form1.Form1Instance.Label10 = "画像を" + n1.ToString() + "%に圧縮中（このまましばらくお待ちください）";

@@ -598,7 +598,8 @@ namespace bmaker
         }
         /// <summary>
         /// Re-encodes the current image at falling quality until the output is under 1,000,000
-        /// bytes. Quality starts at 100 and drops by 5 each pass, for example 100, then 95, then 90
+        /// bytes, or until quality 0, the lowest, whose output is sent whatever its size.
+        /// Quality starts at 100 and drops by 5 each pass, for example 100, then 95, then 90
         /// for a file that only fits at 90. The label shows the quality of the next pass before
         /// that pass runs, and DoEvents keeps the window responsive between passes.
         /// </summary>
@@ -612,7 +613,7 @@ namespace bmaker
                 FileInfo info = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
                 s = string.Format("file size: {0:D} 品質: {1:D}", info.Length, nQ);
                 Form1.Form1Instance.TextBoxText1 = s;
-                if (info.Length < 1000000) break;
+                if (info.Length < 1000000 || nQ <= 0) break;
                 nQ = nQ - 5;
                 Form1.Form1Instance.Label10 = "画像を" + nQ.ToString()+"%に圧縮中（このまましばらくお待ちください）";
                 Application.DoEvents();
