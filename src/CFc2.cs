@@ -531,6 +531,7 @@ namespace bmaker
 					// Opening the file is used only to test that the path read back from the form
 					// can be read. Any exception leaves fCheck false.
 					StreamReader streamReader1 = new StreamReader(strTemp2);
+					streamReader1.Close();
 					fCheck = true;
 				}
 				catch { ; }
