@@ -418,7 +418,7 @@ namespace bmaker
 		{
 			string strLoginError = "ログインできない場合";
 			HtmlDocument document = Form1.Form1Instance.WebBrowser1Document();
-			if (document.Body.InnerHtml == null) {
+			if (document.Body == null || document.Body.InnerHtml == null) {
 				return;
 			}
 			Form1.Form1Instance.TextBoxText1 = document.Body.InnerHtml;

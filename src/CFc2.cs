@@ -307,6 +307,8 @@ namespace bmaker
 
 			HtmlDocument htmlDocument1;
 			htmlDocument1 = Form1.Form1Instance.WebBrowser1Document();
+			if (htmlDocument1.Body == null)
+				return;
 			Form1.Form1Instance.TextBoxText1 = htmlDocument1.Body.InnerHtml;
 				if (htmlDocument1.Body.InnerHtml.IndexOf(strNG) != -1)
 				{

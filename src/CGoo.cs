@@ -317,6 +317,7 @@ namespace bmaker
                 "ワードが誤っています。ご確認のう" +
                 "え、再度ご入力ください。";
             HtmlDocument doc = Form1.Form1Instance.WebBrowser1Document();
+            if (doc.Body == null) return;
             Form1.Form1Instance.TextBoxText1 = doc.Body.InnerHtml;
             if (doc.Body.InnerHtml.IndexOf(s) != -1)
             {
