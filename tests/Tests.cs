@@ -244,7 +244,8 @@ namespace bmaker.tests
 			// is sent as it is then, and the quality does not fall below 0.
 			Form1 form = Open(1);
 			LogIn(form);
-			Drop(form, Image("amebahuge.jpg", 6400, 4800));
+			string huge = Image("amebahuge.jpg", 6400, 4800);
+			Drop(form, huge);
 			System.Windows.Forms.Timer below = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
 			below.Tick += (s, e) => {
 				if (form.label10.Text.StartsWith("画像を-")) { below.Dispose(); throw new Exception("quality below 0: " + form.label10.Text); }
@@ -254,6 +255,7 @@ namespace bmaker.tests
 			below.Dispose();
 			Assert(new FileInfo(Stored("ameba", "img/amebahugeb.jpg")).Length >= 500000, "the copy at quality 0 sent");
 			form.Close();
+			File.Delete(huge);
 
 			PostJob(1, "ameba", "blog.ameba.jp", true, "Ameba title", "Ameba title", 500000);
 		}
