@@ -458,8 +458,8 @@ namespace bmaker
                 return;
             }
             {
-                int nnn = Form1.Form1Instance.SetTextBox6();
-                if (nnn < 380 || nnn > 670)
+                int nSize = Form1.Form1Instance.SetTextBox6();
+                if (nSize < 380 || nSize > 670)
                 {
                     MessageBox.Show(
                        "380～670の範囲を設定してください",
