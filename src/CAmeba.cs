@@ -19,8 +19,7 @@ namespace bmaker
 			// Timer6 measures idle time since the last event of any kind. DoEvents runs before the
 			// dispatch, so queued UI messages, including timer ticks, can be processed before this
 			// event is handled.
-			string strDebug = string.Format("amebaマトリクス st-{0:D} ev-{1:D} ", m_nStatus, nEvent);
-			Form1.Form1Instance.Label14 = strDebug;
+			Form1.Form1Instance.Label14 = string.Format("amebaマトリクス st-{0:D} ev-{1:D} ", m_nStatus, nEvent);
 			Application.DoEvents();
 			Form1.Form1Instance.Timer6 = false;
 			Form1.Form1Instance.Timer6 = true;

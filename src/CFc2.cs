@@ -24,8 +24,7 @@ namespace bmaker
 		{
 			// The {2:s} specifier gives the sortable date-time form, so each status line shows
 			// state, event and the exact moment it ran.
-			string Msg1 = string.Format("fc2マトリクス st-{0:D} ev-{1:D} {2:s}", m_nStatus, nEvent, System.DateTime.Now);
-			Form1.Form1Instance.Label14 = Msg1;
+			Form1.Form1Instance.Label14 = string.Format("fc2マトリクス st-{0:D} ev-{1:D} {2:s}", m_nStatus, nEvent, DateTime.Now);
 			// DoEvents repaints the label before the handler runs. Switching Timer6 off and then
 			// on happens on every event.
 			Application.DoEvents();

@@ -29,17 +29,13 @@ namespace bmaker
 
         public void Event(int nEvent)
         {
-            {
-                string str;
-                str = string.Format(
-                    "gooマトリクス st-{0:D} ev-{1:D} {2:s}",
-                    m_nStatus,
-                    nEvent,
-                    DateTime.Now
-                    );
-                Form1.Form1Instance.Label14 = str;
-                Application.DoEvents();
-            }
+            Form1.Form1Instance.Label14 = string.Format(
+                "gooマトリクス st-{0:D} ev-{1:D} {2:s}",
+                m_nStatus,
+                nEvent,
+                DateTime.Now
+                );
+            Application.DoEvents();
 
             // Turning Timer6 off and on again restarts its interval, so the timer is reset by
             // every event, whether or not the current state handles it.
