@@ -678,26 +678,24 @@ namespace bmaker
 			// gives 480000, which stops the loop at 90. The label reports the quality about to be
 			// tried. DoEvents keeps the window responsive between conversions.
 			long bunshi = 100;
-			string strDebug;
 			for (;;) {
 				Form1.Form1Instance.CnvImg(bunshi);
 				FileInfo fi = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
-				strDebug = string.Format("file size: {0:D} 品質: {1:D}", fi.Length, bunshi);
-				Form1.Form1Instance.TextBoxText1 = strDebug;
+				Form1.Form1Instance.TextBoxText1 = string.Format("file size: {0:D} 品質: {1:D}", fi.Length, bunshi);
 				if (fi.Length < 500000 || bunshi <= 0)
 					break;
 				bunshi = bunshi - 5;
-				Form1.Form1Instance.Label10 = "画像を" + (bunshi).ToString() + "%に圧縮中（このまましばらくお待ちください）";
+				Form1.Form1Instance.Label10 = "画像を" + bunshi.ToString() + "%に圧縮中（このまましばらくお待ちください）";
 				Application.DoEvents();
 			}
-			strDebug = Form1.Form1Instance.m_strOutputFname2;
+			string fname = Form1.Form1Instance.m_strOutputFname2;
 			// ファイル選択ボタン
 			HtmlElement element = Form1.Form1Instance.WebBrowser1DocumentGetElementById("image_file[1]");
 			element.Focus();
-			Form1.Form1Instance.KeyIn(strDebug, strDebug.Length);
+			Form1.Form1Instance.KeyIn(fname, fname.Length);
 			// タイトルも入力しておく
 			element = Form1.Form1Instance.WebBrowser1DocumentGetElementById("image_title[1]");
-			element.InnerText = Path.GetFileName(strDebug);
+			element.InnerText = Path.GetFileName(fname);
 			// The flag is armed again so that the next page load in st05ev05 continues with the
 			// next listed file through HlpUpload.
 			Form1.Form1Instance.m_nUpFileSet = 1;			// エラーになるかも、しれないので

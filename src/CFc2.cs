@@ -704,13 +704,11 @@ namespace bmaker
 			// under 500000 bytes or quality 0, the lowest, has been tried. For example, if quality
 			// 100 gives 620000 bytes and 95 gives 480000, the loop stops at 95.
 			long n1 = 100;
-			string strTemp;
 			for (;;)
 			{
 				Form1.Form1Instance.CnvImg(n1);
 				FileInfo fileInfo1 = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
-				strTemp = String.Format("file size: {0:D} 品質: {1:D}", fileInfo1.Length, n1);
-				Form1.Form1Instance.TextBoxText1 = strTemp;
+				Form1.Form1Instance.TextBoxText1 = String.Format("file size: {0:D} 品質: {1:D}", fileInfo1.Length, n1);
 				if (fileInfo1.Length < 500000 || n1 <= 0)
 					break;
 				n1 = n1 - 5;
@@ -719,15 +717,14 @@ namespace bmaker
 				Application.DoEvents();
 			}
 			
-			strTemp = Form1.Form1Instance.m_strOutputFname2;
+			string strTemp = Form1.Form1Instance.m_strOutputFname2;
 			var htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("upfile");
 			htmlElement1.Focus();
             Form1.Form1Instance.KeyIn(strTemp, strTemp.Length);
 			htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("description");
 			htmlElement1.InnerText = Path.GetFileName(strTemp);
 			htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("thumb");
-			strTemp = htmlElement1.GetAttribute("checked");
-			if (strTemp == "True")
+			if (htmlElement1.GetAttribute("checked") == "True")
 				htmlElement1.InvokeMember("click");
 			htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("overwrite");
 			htmlElement1.SetAttribute("value", "rename");
@@ -851,8 +848,7 @@ namespace bmaker
 			htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("thumb");
 			// GetAttribute returns the text "True" for a checked box. Clicking it then unchecks
 			// the thumbnail option, so the upload ends with it off whatever its starting state.
-			strInOut = htmlElement1.GetAttribute("checked");
-			if (strInOut == "True" )
+			if (htmlElement1.GetAttribute("checked") == "True")
 				htmlElement1.InvokeMember("click");
 			htmlElement1 = Form1.Form1Instance.WebBrowser1DocumentGetElementById("overwrite");
 			htmlElement1.SetAttribute("value", "rename");

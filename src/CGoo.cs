@@ -602,20 +602,18 @@ namespace bmaker
         /// </summary>
         private void st05ev08()
         {
-            string s;
             long nQ = 100;
             for (; ; )
             {
                 Form1.Form1Instance.CnvImg(nQ);
                 FileInfo info = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
-                s = string.Format("file size: {0:D} 品質: {1:D}", info.Length, nQ);
-                Form1.Form1Instance.TextBoxText1 = s;
+                Form1.Form1Instance.TextBoxText1 = string.Format("file size: {0:D} 品質: {1:D}", info.Length, nQ);
                 if (info.Length < 1000000 || nQ <= 0) break;
                 nQ = nQ - 5;
                 Form1.Form1Instance.Label10 = "画像を" + nQ.ToString()+"%に圧縮中（このまましばらくお待ちください）";
                 Application.DoEvents();
             }
-            s = Form1.Form1Instance.m_strOutputFname2;
+            string s = Form1.Form1Instance.m_strOutputFname2;
             HtmlElement h;
             // The recompressed file goes through the slot 1 fields, and the Enter key submits the
             // form. m_nUpFileSet is then set to 2, and state 8 waits for that page before going
