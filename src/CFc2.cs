@@ -612,17 +612,13 @@ namespace bmaker
 			// 公開状態
 			if (Form1.Form1Instance.CheckBox4Checked)
 			{
-				HtmlElementCollection htmlECollection1 = Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]");
 				// Relies on the order of the entry[property] radio buttons on the page: index 1 is
 				// public and index 0 is private.
-				HtmlElement htmlElement2 = htmlECollection1[0];	// 非公開
-				htmlElement2.SetAttribute("checked", "true");
+				Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]")[0].SetAttribute("checked", "true");	// 非公開
 			}
 			else
 			{
-				HtmlElementCollection htmlECollection1 = Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]");
-				HtmlElement htmlElement2 = htmlECollection1[1];	// 公開
-				htmlElement2.SetAttribute("checked", "true");
+				Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("entry[property]")[1].SetAttribute("checked", "true");	// 公開
 			}
 			Form1.Form1Instance.WebBrowser1DocumentFormsInvokeMember(0);				// invokeイベント
 			Form1.Form1Instance.Timer4 = true;
@@ -859,9 +855,7 @@ namespace bmaker
 
 		private void	HlpRedio1()
 		{
-			HtmlElementCollection htmlECollection1 = Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("upload_size");
-			HtmlElement htmlElement2 = htmlECollection1[1];
-			htmlElement2.SetAttribute("checked", "true");
+			Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("upload_size")[1].SetAttribute("checked", "true");
 		}
 	} // internal class CFc2
 } // bmaker

@@ -684,11 +684,7 @@ namespace bmaker
             // it.
             if (Form1.Form1Instance.CheckBox4Checked)
             {
-                HtmlElementCollection coll;
-                coll =
-                    Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("draft");
-                HtmlElement item = coll[0];
-                item.SetAttribute("checked", "true");
+                Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("draft")[0].SetAttribute("checked", "true");
             }
             Form1.Form1Instance.WebBrowser1DocumentFormsInvokeMember(2);
 
@@ -845,11 +841,7 @@ namespace bmaker
         /// </summary>
         private void HlpRedio1()
         {
-            HtmlElementCollection coll;
-            coll =
-                Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("upload_size");
-            HtmlElement item = coll[1];
-            item.SetAttribute("checked", "true");
+            Form1.Form1Instance.WebBrowser1DocumentAllGetElementsByName("upload_size")[1].SetAttribute("checked", "true");
         }
     }
 }
