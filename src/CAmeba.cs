@@ -677,15 +677,15 @@ namespace bmaker
 			// size. For example, 100 gives 620000 bytes, 95 gives 540000 and 90
 			// gives 480000, which stops the loop at 90. The label reports the quality about to be
 			// tried. DoEvents keeps the window responsive between conversions.
-			long bunshi = 100;
+			long nQuality = 100;
 			for (;;) {
-				Form1.Form1Instance.CnvImg(bunshi);
+				Form1.Form1Instance.CnvImg(nQuality);
 				FileInfo fi = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
-				Form1.Form1Instance.TextBoxText1 = string.Format("file size: {0:D} 品質: {1:D}", fi.Length, bunshi);
-				if (fi.Length < 500000 || bunshi <= 0)
+				Form1.Form1Instance.TextBoxText1 = string.Format("file size: {0:D} 品質: {1:D}", fi.Length, nQuality);
+				if (fi.Length < 500000 || nQuality <= 0)
 					break;
-				bunshi = bunshi - 5;
-				Form1.Form1Instance.Label10 = "画像を" + bunshi.ToString() + "%に圧縮中（このまましばらくお待ちください）";
+				nQuality = nQuality - 5;
+				Form1.Form1Instance.Label10 = "画像を" + nQuality.ToString() + "%に圧縮中（このまましばらくお待ちください）";
 				Application.DoEvents();
 			}
 			string fname = Form1.Form1Instance.m_strOutputFname2;

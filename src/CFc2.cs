@@ -442,9 +442,9 @@ namespace bmaker
 				MessageBox.Show("アップロード画像は最大5ファイルまでです", "Bメーカー", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
-			int n1 = Form1.Form1Instance.SetTextBox6();
+			int nSize = Form1.Form1Instance.SetTextBox6();
 			// The value from SetTextBox6 must be between 380 and 670 inclusive, or nothing starts.
-			if (n1 < 380 || n1 > 670)
+			if (nSize < 380 || nSize > 670)
 			{
 				MessageBox.Show("380～670の範囲を設定してください", "Bメーカー", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
@@ -699,16 +699,16 @@ namespace bmaker
 			// Re-encodes the image at quality 100, then 95, 90 and so on, until the output file is
 			// under 500000 bytes or quality 0, the lowest, has been tried. For example, if quality
 			// 100 gives 620000 bytes and 95 gives 480000, the loop stops at 95.
-			long n1 = 100;
+			long nQuality = 100;
 			for (;;)
 			{
-				Form1.Form1Instance.CnvImg(n1);
+				Form1.Form1Instance.CnvImg(nQuality);
 				FileInfo fileInfo1 = new FileInfo(Form1.Form1Instance.m_strOutputFname2);
-				Form1.Form1Instance.TextBoxText1 = String.Format("file size: {0:D} 品質: {1:D}", fileInfo1.Length, n1);
-				if (fileInfo1.Length < 500000 || n1 <= 0)
+				Form1.Form1Instance.TextBoxText1 = String.Format("file size: {0:D} 品質: {1:D}", fileInfo1.Length, nQuality);
+				if (fileInfo1.Length < 500000 || nQuality <= 0)
 					break;
-				n1 = n1 - 5;
-				Form1.Form1Instance.Label10 = "画像を" + n1.ToString() + "%に圧縮中（このまましばらくお待ちください）";
+				nQuality = nQuality - 5;
+				Form1.Form1Instance.Label10 = "画像を" + nQuality.ToString() + "%に圧縮中（このまましばらくお待ちください）";
 				// DoEvents lets the label change paint while the loop runs on the UI thread.
 				Application.DoEvents();
 			}
